@@ -320,6 +320,12 @@ namespace UnityEngine
         static bool inFrame;
         static int frameCount;
 
+        /// <summary>The live components of a type, in the order their objects were made.</summary>
+        public static List<T> All<T>() where T : Component
+        {
+            return objects.Where(o => !o.destroyed).SelectMany(o => o.components.OfType<T>()).Where(c => !c.destroyed).ToList();
+        }
+
         /// <summary>Registers the builder of scene <paramref name="index"/>.</summary>
         public static void RegisterScene(int index, Action build) { scenes[index] = build; }
 
@@ -445,7 +451,7 @@ namespace UnityEngine
         }
 
         /// <summary>Like the engine, an exception in a script is logged and the frame goes on.</summary>
-        internal static void Guard(Action action)
+        public static void Guard(Action action)
         {
             try { action(); }
             catch (Exception e)

@@ -170,6 +170,13 @@ namespace UnityEngine
             return new Ray(transform.position, transform.rotation * ViewDirection(position));
         }
 
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 v = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            float h = Mathf.Tan(fieldOfView * Mathf.Deg2Rad / 2);
+            return new Vector3((v.x / (v.z * h * aspect) + 1) / 2 * Screen.width, (v.y / (v.z * h) + 1) / 2 * Screen.height, v.z);
+        }
+
         Vector3 ViewDirection(Vector3 position)
         {
             float h = Mathf.Tan(fieldOfView * Mathf.Deg2Rad / 2);

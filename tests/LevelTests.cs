@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -8,8 +7,6 @@ using Xunit;
 
 public class LevelTests
 {
-    static List<Level.Block> Blocks(object face) { return ((Level.Face)face).blocks; }
-
     [Fact]
     public void LoadLightweightReadsTheCreatorsFormat()
     {
@@ -25,16 +22,14 @@ public class LevelTests
         Assert.Equal("First line\nsecond_line", level.text);
         Assert.Equal(3, level.req);
 
-        var flags = BindingFlags.NonPublic | BindingFlags.Instance;
-        List<Level.Block> ff = Blocks(typeof(Level).GetField("ff", flags).GetValue(level));
-        Assert.Equal(new[] { "rocks1", "", "ship1", "", "", "", "", "rocks1", "" }, ff.Select(b => b.name));
-        Assert.Equal(2, ff[7].rot);
-        Assert.Equal(0, ff[0].rot);
-        var xf = (System.Collections.IList)typeof(Level).GetField("xf", flags).GetValue(level);
-        var yf = (System.Collections.IList)typeof(Level).GetField("yf", flags).GetValue(level);
-        Assert.Single(xf);
-        Assert.Equal(2, yf.Count);
-        Assert.Equal("rocks1", Blocks(yf[1])[8].name);
+        List<List<Level.Block>> faces = Helpers.Faces(level);
+        Assert.Equal(new[] { "rocks1", "", "ship1", "", "", "", "", "rocks1", "" }, faces[0].Select(b => b.name));
+        Assert.Equal(2, faces[0][7].rot);
+        Assert.Equal(0, faces[0][0].rot);
+        Assert.Equal(4, faces.Count);
+        Assert.Equal("", faces[1][0].name);
+        Assert.Equal("rocks1", faces[2][0].name);
+        Assert.Equal("rocks1", faces[3][8].name);
     }
 }
 

@@ -1,19 +1,11 @@
-using System.IO;
 using Xunit;
 
 public class PlayerDataTests
 {
-    static string NewFolder()
-    {
-        string dir = Path.Combine(Path.GetTempPath(), "pdata-" + Path.GetRandomFileName());
-        Directory.CreateDirectory(dir);
-        return dir;
-    }
-
     [Fact]
     public void BestScoreIsReplacedOnlyByALowerOneAndReadBackFromTheFile()
     {
-        string dir = NewFolder();
+        string dir = Helpers.NewFolder();
         var data = new PlayerData(dir);
         Assert.Equal(-1, data.GetBestScore("A-1"));
 
@@ -32,7 +24,7 @@ public class PlayerDataTests
     [Fact]
     public void OnlyAltoGalaxyIsUnlockedOnAFreshFolder()
     {
-        var data = new PlayerData(NewFolder());
+        var data = new PlayerData(Helpers.NewFolder());
         Assert.True(data.IsCategoryUnlocked("Alto Galaxy"));
         Assert.False(data.IsCategoryUnlocked("Bajo Galaxy"));
         data.UnlockCategory("Bajo Galaxy");
