@@ -65,7 +65,7 @@ public static class Player
                 Mouse(w[3], w[4], false);
                 break;
             case "button":
-                Button button = Active<Button>(w[1]);
+                Button button = Active<Button>(string.Join(" ", w.Skip(1)));
                 if (button) Engine.Guard(button.onClick.Invoke);
                 Engine.Frame();
                 break;
@@ -125,8 +125,27 @@ public static class Player
         foreach (AudioSource audio in Engine.All<AudioSource>())
             if (audio.isPlaying)
                 Console.WriteLine(Path(audio.transform) + ": playing " + audio.clip.name);
+        foreach (CharController cc in Engine.All<CharController>())
+            if (cc.isActiveAndEnabled)
+                foreach (GameObject face in new[] { cc.FrontFace, cc.RightFace, cc.TopFace })
+                    Console.WriteLine(Path(face.transform) + ": " + Grid(face.transform, face == cc.FrontFace ? cc.transform : null));
         foreach (string text in GUI.frameTexts)
             Console.WriteLine("GUI: " + text);
+    }
+
+    /// <summary>A face's tiles, row 0 first: # rocks, S the ship, . empty, @ the character.</summary>
+    static string Grid(Transform face, Transform character)
+    {
+        char[] cells = new string('?', 9).ToCharArray();
+        foreach (Transform tile in face)
+            cells[Cell(tile)] = tile.tag == "Finish" ? 'S' : tile.tag == "Empty" ? '.' : '#';
+        if (character) cells[Cell(character)] = '@';
+        return string.Join("/", Enumerable.Range(0, 3).Select(i => new string(cells, i * 3, 3)));
+    }
+
+    static int Cell(Transform t)
+    {
+        return Mathf.RoundToInt(1 - t.localPosition.z) * 3 + Mathf.RoundToInt(t.localPosition.x + 1);
     }
 
     static bool Visible(Transform t)
