@@ -457,7 +457,7 @@ namespace UnityEngine
             catch (Exception e)
             {
                 while (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
-                Console.WriteLine(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace?.Split('\n').FirstOrDefault());
+                Console.WriteLine(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace?.Split('\n').FirstOrDefault(l => !l.Contains(" UnityEngine.")));
             }
         }
 

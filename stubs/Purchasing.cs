@@ -1,7 +1,7 @@
 // Stand-in for Unity's in-app purchasing package (UnityEngine.Purchasing), the app store: it answers
 // unpaid. A purchase fails with OnPurchaseFailed unless a test's own call to
-// UnityPurchasing.ApprovePurchasesForTest has told it to approve; a restore restores nothing. Only
-// the members that the game's scripts call.
+// UnityPurchasing.ApproveNextPurchaseForTest has told it to approve that one; a restore restores
+// nothing. Only the members that the game's scripts call.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -84,8 +84,8 @@ namespace UnityEngine.Purchasing
     {
         internal static bool approve;
 
-        /// <summary>For tests only: the store approves the purchases that follow.</summary>
-        public static void ApprovePurchasesForTest() { approve = true; }
+        /// <summary>For tests only: the store approves the next purchase.</summary>
+        public static void ApproveNextPurchaseForTest() { approve = true; }
 
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
@@ -106,7 +106,11 @@ namespace UnityEngine.Purchasing
 
             public void InitiatePurchase(Product product)
             {
-                if (approve) listener.ProcessPurchase(new PurchaseEventArgs { purchasedProduct = product });
+                if (approve)
+                {
+                    approve = false;
+                    listener.ProcessPurchase(new PurchaseEventArgs { purchasedProduct = product });
+                }
                 else listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
             }
 

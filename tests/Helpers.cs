@@ -13,6 +13,35 @@ static class Helpers
         return dir;
     }
 
+    /// <summary>Starts scene 0 on a save folder, as a new process of the player would, and waits out the logo.</summary>
+    public static string StartGame(string saveFolder)
+    {
+        Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", saveFolder);
+        GameManager.blockInput = false;
+        var output = new StringWriter();
+        TextWriter old = Console.Out;
+        Console.SetOut(output);
+        try { Player.Start(0); }
+        finally { Console.SetOut(old); }
+        return output + Play("wait 4");
+    }
+
+    /// <summary>Scene 0 on a new save folder, in the Alto level grid; returns the folder.</summary>
+    public static string StartInGrid()
+    {
+        string folder = NewFolder();
+        StartGame(folder);
+        Play("button Play", "wait 1.5");
+        return folder;
+    }
+
+    /// <summary>Where `show` says the level cube named <paramref name="level"/> is on screen: "X Y".</summary>
+    public static string At(string shown, string level)
+    {
+        string line = shown.Split('\n').First(l => l.Contains("/Name: " + level + " @ "));
+        return line.Substring(line.IndexOf(" @ ") + 3).Trim();
+    }
+
     /// <summary>Runs the player's commands and returns what it printed.</summary>
     public static string Play(params string[] lines)
     {
