@@ -78,8 +78,6 @@ namespace UnityEngine
         public bool activeSelf { get; private set; } = true;
         internal Transform _transform;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -156,11 +154,9 @@ namespace UnityEngine
         internal GameObject _gameObject;
         public GameObject gameObject { get { CheckAlive(); return _gameObject; } }
         public Transform transform { get { return gameObject.transform; } }
-        public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
+        public string tag { get { return gameObject.tag; } }
         public override string name { get { return _gameObject.name; } set { _gameObject.name = value; } }
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-        public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
-        public T[] GetComponentsInChildren<T>() { return gameObject.GetComponentsInChildren<T>(); }
     }
 
     public class Behaviour : Component
@@ -492,13 +488,13 @@ namespace UnityEngine
             return copy;
         }
 
-        /// <summary>Public and serialized fields, and every field of the engine's own components.</summary>
+        /// <summary>Public fields, and every field of the engine's own components.</summary>
         internal static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
         {
             for (Type t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (f.IsPublic || t.Assembly == typeof(Engine).Assembly || f.IsDefined(typeof(SerializeField)))
+                    if (f.IsPublic || t.Assembly == typeof(Engine).Assembly)
                         f.SetValue(to, Remap(f.GetValue(from), map));
             }
             if (from is Behaviour b) ((Behaviour)to).enabled = b.enabled;
@@ -522,9 +518,6 @@ namespace UnityEngine
             return value;
         }
     }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SerializeField : Attribute { }
 }
 
 namespace UnityEngine.SceneManagement

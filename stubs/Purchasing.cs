@@ -8,15 +8,14 @@ using System.Linq;
 
 namespace UnityEngine.Purchasing
 {
-    public enum ProductType { Consumable, NonConsumable, Subscription }
-    public enum PurchaseProcessingResult { Complete, Pending }
-    public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelledPayment, PaymentDeclined, DuplicateTransaction, Unknown }
-    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
+    public enum ProductType { NonConsumable }
+    public enum PurchaseProcessingResult { Complete }
+    public enum PurchaseFailureReason { PaymentDeclined }
+    public enum InitializationFailureReason { PurchasingUnavailable }
 
     public class ProductDefinition
     {
         public string id, storeSpecificId;
-        public ProductType type;
     }
 
     public class Product
@@ -75,7 +74,7 @@ namespace UnityEngine.Purchasing
 
         public ConfigurationBuilder AddProduct(string id, ProductType type)
         {
-            products.all.Add(new Product { definition = new ProductDefinition { id = id, storeSpecificId = id, type = type } });
+            products.all.Add(new Product { definition = new ProductDefinition { id = id, storeSpecificId = id } });
             return this;
         }
     }

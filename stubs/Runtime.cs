@@ -86,7 +86,7 @@ namespace UnityEngine
         public static int width = 1280, height = 720;
     }
 
-    public enum RuntimePlatform { OSXPlayer, WindowsPlayer, IPhonePlayer, Android, LinuxPlayer }
+    public enum RuntimePlatform { OSXPlayer, IPhonePlayer, LinuxPlayer }
 
     public static class Application
     {
@@ -313,7 +313,7 @@ namespace UnityEngine
         public void Apply() { }
     }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperRight }
 
     public class GUIStyleState
     {
