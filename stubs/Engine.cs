@@ -235,12 +235,12 @@ namespace UnityEngine
             set { localPosition = _parent == null ? value : _parent.InverseTransformPoint(value); }
         }
 
-        public Vector3 TransformPoint(Vector3 p)
+        Vector3 TransformPoint(Vector3 p)
         {
             return position + rotation * Vector3.Scale(lossyScale, p);
         }
 
-        public Vector3 InverseTransformPoint(Vector3 p)
+        internal Vector3 InverseTransformPoint(Vector3 p)
         {
             return Divide(Quaternion.Inverse(rotation) * (p - position), lossyScale);
         }
@@ -291,8 +291,7 @@ namespace UnityEngine
 
     public class HeaderAttribute : PropertyAttribute
     {
-        public readonly string header;
-        public HeaderAttribute(string header) { this.header = header; }
+        public HeaderAttribute(string header) { }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

@@ -149,7 +149,7 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView = 60;
-        public float aspect { get; private set; } = (float)Screen.width / Screen.height;
+        float aspect = (float)Screen.width / Screen.height;
 
         /// <summary>The enabled camera tagged "MainCamera".</summary>
         public static Camera main

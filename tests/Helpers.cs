@@ -18,12 +18,7 @@ static class Helpers
     {
         Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", saveFolder);
         GameManager.blockInput = false;
-        var output = new StringWriter();
-        TextWriter old = Console.Out;
-        Console.SetOut(output);
-        try { Player.Start(0); }
-        finally { Console.SetOut(old); }
-        return output + Play("wait 4");
+        return Printed(() => Player.Start(0)) + Play("wait 4");
     }
 
     /// <summary>Scene 0 on a new save folder, in the Alto level grid; returns the folder.</summary>
@@ -45,10 +40,15 @@ static class Helpers
     /// <summary>Runs the player's commands and returns what it printed.</summary>
     public static string Play(params string[] lines)
     {
+        return Printed(() => { foreach (string line in lines) Player.Run(line); });
+    }
+
+    static string Printed(Action action)
+    {
         var output = new StringWriter();
         TextWriter old = Console.Out;
         Console.SetOut(output);
-        try { foreach (string line in lines) Player.Run(line); }
+        try { action(); }
         finally { Console.SetOut(old); }
         return output.ToString();
     }
