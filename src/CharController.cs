@@ -1496,6 +1496,7 @@ public class CharController : MonoBehaviour
 
     public void Restart()
     {
+        Destroy(GameManager.instance.gameObject);
         SceneManager.LoadScene(0);
     }
 }

@@ -347,6 +347,8 @@ namespace UnityEngine
         {
             int index = pendingScene;
             pendingScene = -1;
+            foreach (Object o in destroyQueue.ToList()) Kill(o);
+            destroyQueue.Clear();
             foreach (GameObject go in objects.Where(o => !o.destroyed && o.transform.Root().gameObject.persistent == false).ToList())
                 Kill(go);
             objects.RemoveAll(o => o.destroyed);
@@ -523,7 +525,7 @@ namespace UnityEngine.SceneManagement
 {
     public static class SceneManager
     {
-        /// <summary>Destroys the scene's objects but the kept ones, then builds scene <paramref name="sceneBuildIndex"/>.</summary>
+        /// <summary>Destroys what was given to Destroy and the scene's objects but the kept ones, then builds scene <paramref name="sceneBuildIndex"/>.</summary>
         public static void LoadScene(int sceneBuildIndex) { Engine.LoadScene(sceneBuildIndex); }
     }
 }

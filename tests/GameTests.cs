@@ -177,16 +177,13 @@ public class GameTests
     }
 
     [Fact]
-    public void RestartGameReloadsSceneZeroAndKeepsTheManagers()
+    public void RestartGameStartsTheGameAgainAndReadsTheSavedBests()
     {
-        StartGame(NewFolder());
-        GameManager manager = GameManager.instance;
-        LevelSelection old = Engine.All<LevelSelection>().Single();
-        string output = Play("button Restart Game", "wait 1");
-        Assert.Contains("464,900", output);
-        Assert.True(old == null);
-        Assert.Single(Engine.All<LevelSelection>());
-        Assert.Same(manager, GameManager.instance);
-        Assert.Single(Engine.All<GameManager>(), g => g.isActiveAndEnabled);
+        string folder = NewFolder();
+        StartGame(folder);
+        new PlayerData(folder).SetBestScore("Alto 2", 9);
+        Assert.Contains("Game Canvas: LandingToMainMenu", Play("button Restart Game", "wait 5"));
+        string grid = Play("button Play", "wait 1.5", "show");
+        Assert.Contains("Best: 9 @ " + At(grid, "Alto 2"), grid);
     }
 }
