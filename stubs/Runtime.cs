@@ -11,11 +11,7 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None, Backspace, Tab, Return, Escape, Space,
-        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        UpArrow, DownArrow, RightArrow, LeftArrow,
-        RightShift, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt
+        Escape, Space, A, D, S, W, UpArrow, DownArrow, RightArrow, LeftArrow, LeftShift, LeftControl
     }
 
     /// <summary>Keyboard and mouse state, set by the player.</summary>
@@ -304,12 +300,11 @@ namespace UnityEngine
         public float alpha { get { return _alpha; } set { _alpha = Mathf.Clamp01(value); } }
     }
 
+    /// <summary>Nothing is drawn, so no pixels are kept.</summary>
     public class Texture2D : Object
     {
-        readonly Color[] pixels;
-        readonly int width;
-        public Texture2D(int width, int height) { this.width = width; pixels = new Color[width * height]; }
-        public void SetPixel(int x, int y, Color color) { pixels[y * width + x] = color; }
+        public Texture2D(int width, int height) { }
+        public void SetPixel(int x, int y, Color color) { }
         public void Apply() { }
     }
 
@@ -331,7 +326,6 @@ namespace UnityEngine
     public class GUIContent
     {
         public static GUIContent none { get { return new GUIContent(); } }
-        public string text = "";
     }
 
     /// <summary>Keeps the frame's texts for the player.</summary>
@@ -341,7 +335,8 @@ namespace UnityEngine
         public static IReadOnlyList<string> frameTexts { get { return texts; } }
         public static void Label(Rect position, string text, GUIStyle style) { texts.Add(text); }
         public static void Box(Rect position, string text) { texts.Add(text); }
-        public static void Box(Rect position, GUIContent content, GUIStyle style) { if (content.text != "") texts.Add(content.text); }
+        /// <summary>The scripts pass only GUIContent.none: a box with no text.</summary>
+        public static void Box(Rect position, GUIContent content, GUIStyle style) { }
     }
 
     /// <summary>Plays no clips: a trigger is printed and handed to <see cref="triggered"/>.</summary>
