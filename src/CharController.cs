@@ -467,14 +467,14 @@ public class CharController : MonoBehaviour
 
         if (!restarting)
         {
-            // The comparer returns random results, which only shuffles the pop-in order, and the
-            // result may vary between runs. On a restart the order is kept, so blocks reappear in
-            // a fixed sequence.
+            // Each block draws one random key, so the comparer stays consistent and only the pop-in
+            // order is shuffled; the result may vary between runs. On a restart the order is kept,
+            // so blocks reappear in a fixed sequence.
+            var keys = new Dictionary<GameObject, float>();
+            foreach (GameObject block in initialBlocks) keys[block] = Random.Range(0f, 1f);
             initialBlocks.Sort(delegate (GameObject a, GameObject b)
             {
-                // Random.Range with int arguments returns -5 to 4, so the difference lies between
-                // -9 and 9.
-                return Mathf.RoundToInt(Random.Range(-5, 5) - Random.Range(-5, 5));
+                return keys[a].CompareTo(keys[b]);
             });
         }
 

@@ -101,6 +101,17 @@ public class GameTests
     }
 
     [Fact]
+    public void EachLoadShufflesTheBlocksWithoutFailing()
+    {
+        StartInGrid();
+        OpenAlto1();
+        CharController cc = Engine.All<CharController>().Single();
+        for (int i = 0; i < 20000; i++)
+            cc.initCube();
+        Assert.Contains("FrontFace: ##./..@/..#", Play("wait 2.5", "show"));
+    }
+
+    [Fact]
     public void RestartReplaysTheLevelAndNextLevelLoadsTheNextOne()
     {
         StartInGrid();
