@@ -102,6 +102,8 @@ public class DialogManager : MonoBehaviour {
         rt.gameObject.SetActive(true);
         bgCg.gameObject.SetActive(true);
 
+        // A dialog still open under this one is hidden, so closing this one leaves none on screen.
+        if (openDialog != null && openDialog != rt) { openDialog.gameObject.SetActive(false); }
         openDialog = rt;
 
         while (ratio < 1f)

@@ -76,6 +76,7 @@ public class GameTests
         string dialog = Play("click " + bajo.Split('\n').First(l => l.Contains("[lock]")).Split(" @ ")[1], "wait 1", "show");
         Assert.Contains("Bajo Dialog/Text: Bajo Galaxy", dialog);
         Assert.DoesNotContain("Game Canvas: ToLevel", dialog);
+        Assert.DoesNotContain("Dialog/Text", Play("press Escape", "wait 1", "button Credits", "wait 1", "button Close", "wait 0.5", "show"));
     }
 
     [Fact]
