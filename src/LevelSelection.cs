@@ -611,8 +611,8 @@ public class LevelSelection : MonoBehaviour
         }
 
         // (1 - (1 - L)) equals L, so start times are staggered by L / (count - 1). A single cube
-        // gives division by zero.
-        float offset = (1 - (1 - L)) / (levelCubes.Count - 1);
+        // starts at once.
+        float offset = (1 - (1 - L)) / Mathf.Max(1, levelCubes.Count - 1);
         while (ratio < 1.0f)
         {
             float m = (1.0f / duration);
@@ -747,9 +747,10 @@ public class LevelSelection : MonoBehaviour
 
         // A short delay before the ripple lets the canvas "FromLevel" trigger start first.
         yield return new WaitForSeconds(0.15f);
-        // Stagger is based on the column count here, and the delay grows with grid distance from
-        // the level just left, so cubes ripple outward. One column gives division by zero.
-        float offset = (1 - (1 - L)) / (currentCols - 1);
+        // Stagger is based on the longer side of the grid (columns or rows), and the delay grows
+        // with grid distance from the level just left, so cubes ripple outward and all have grown
+        // before ratio reaches 1, also in a single column.
+        float offset = (1 - (1 - L)) / Mathf.Max(1, Mathf.Max(currentCols, Mathf.CeilToInt((float)levelCubes.Count / currentCols)) - 1);
 
         while (ratio < 1.0f)
         {

@@ -113,6 +113,17 @@ public class GameTests
     }
 
     [Fact]
+    public void AOneColumnPortraitGridComesBackAfterALevel()
+    {
+        StartInGrid();
+        Screen.width = 480;
+        Screen.height = 1280;
+        string grid = Play("wait 0.5", "show");
+        Play("click " + At(grid, "Alto 1"), "wait 2.5", "button Back To Levels", "wait 2");
+        Assert.Contains("FrontFace: .#./..#/@..", Play("click " + At(grid, "Alto 4"), "wait 2.5", "show"));
+    }
+
+    [Fact]
     public void RestartReplaysTheLevelAndNextLevelLoadsTheNextOne()
     {
         StartInGrid();
