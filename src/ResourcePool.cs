@@ -28,8 +28,9 @@ public class ResourcePool : MonoBehaviour {
             var resource = Resources.Load("space/" + resourceName, typeof(GameObject));
             if (!resource) {
                 // A failed load caches a placeholder tagged "Empty", so it is not retried and
-                // Instantiate still returns an object.
+                // Instantiate still returns an object; like the pool, it outlives scene loads.
                 resource = new GameObject("_ResourceCantLoad");
+                DontDestroyOnLoad(resource);
                 ((GameObject)resource).tag = "Empty";
                 Debug.LogWarning("Cannot load: " + resourceName);
             }
