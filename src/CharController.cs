@@ -1263,15 +1263,15 @@ public class CharController : MonoBehaviour
                 while (ratio < 1)
                 {
                     ratio += Time.deltaTime / duration;
-                    // Alpha goes from 0 to 255 and is written in hex with no padding, so values
-                    // below 16 give a single digit. For example 10 becomes "A", which makes a
-                    // 7-digit colour code.
-                    alpha = (int)(ratio * 255);
+                    // Alpha goes from 0 to 255, held there when the last step pushes ratio past 1,
+                    // and is written as two hex digits (10 becomes "0A"), so the colour code always
+                    // has 8 digits.
+                    alpha = (int)(Mathf.Clamp01(ratio) * 255);
 
                     // Letters already typed stay plain, the current letter fades in, and the rest
                     // is kept in the string at alpha 00. This way the line layout does not shift
                     // while typing.
-                    levelText.text = pre + "<color='#FFFFFF" + string.Format("{0:X}", alpha) + "'>" + letters[i] + "</color><color='#FFFFFF00'>" + post + "</color>";
+                    levelText.text = pre + "<color='#FFFFFF" + string.Format("{0:X2}", alpha) + "'>" + letters[i] + "</color><color='#FFFFFF00'>" + post + "</color>";
                     yield return null;
                 }
                 ratio = 0;
