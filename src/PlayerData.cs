@@ -86,7 +86,8 @@ public class PlayerData {
     public void Load() {
         if (File.Exists(filePath)) {
             FileStream file = File.Open(filePath, FileMode.Open);
-            BinaryReader reader = new BinaryReader(file);
+            // Disposing the reader closes the file also when a truncated or corrupt file throws.
+            using BinaryReader reader = new BinaryReader(file);
             var categories = new List<string>();
             var levels = new Dictionary<string, int>();
             int categoryCount = reader.ReadInt32();
