@@ -685,10 +685,9 @@ public class CharController : MonoBehaviour
             {
                 exitDir = 2;
             }
-            Face xFF = FF;
             BlockMeta exitMeta = FF.tiles[this.cpos.i, this.cpos.j].GetComponent<BlockMeta>();
             GameObject targetObject = FF.tiles[newPos.i, newPos.j];
-            if (xFF.CanMoveOn(exitMeta, targetObject, exitDir))
+            if (FF.CanMoveOn(exitMeta, targetObject, exitDir))
             {
                 stepCount++;
                 SaveVisitedTile(targetObject, exitDir);
@@ -798,8 +797,7 @@ public class CharController : MonoBehaviour
         {
             float a = 1 / duration;
             ratio += Time.deltaTime * a;
-            float t = ratio;
-            t = easeInOutCubic(t);
+            float t = easeInOutCubic(ratio);
 
             ze_cube.transform.localRotation = Quaternion.SlerpUnclamped(startRot, levelEndTransform.localRotation, t);
             ze_cube.transform.localPosition = Vector3.LerpUnclamped(startPos, levelEndTransform.localPosition, t);
@@ -896,8 +894,7 @@ public class CharController : MonoBehaviour
         {
             float a = 1 / duration;
             ratio += Time.deltaTime * a;
-            float t = ratio;
-            t = easeOutCubic(t);
+            float t = easeOutCubic(ratio);
 
             Quaternion endQuat = levelCube.transform.localRotation;
             if (!fromCube)
@@ -1008,9 +1005,8 @@ public class CharController : MonoBehaviour
         {
             float a = 1f / duration;
             ratio += Time.deltaTime * a;
-            float t0, t = ratio;
-            float t2 = t0 = t;
-            t = easeOutCubic(t);
+            float t0, t2;
+            float t = easeOutCubic(ratio);
 
             // Blocks anim
             if (ratio < initialBlocks.Count * x + 2 * l)
@@ -1132,11 +1128,10 @@ public class CharController : MonoBehaviour
             float k = 1f / duration;
             ratio += Time.deltaTime * k;
             // t0 and t1 both start from the raw ratio. Each then gets its own easing below.
-            float t0, t1 = t0 = t0 = ratio;
-            float t = t1;
+            float t0 = ratio, t1 = ratio;
             // Delays the overshoot curve by 0.3 and scales it down by 1.14. Below ratio 0.3 it is
             // not used, because the grow phase starts at 0.3.
-            t = EaseOutBack(t - 0.3f) / 1.14f;
+            float t = EaseOutBack(ratio - 0.3f) / 1.14f;
             t1 = easeOutCubic(t1);
             t0 = easeOutCubic(t0);
 
@@ -1303,8 +1298,7 @@ public class CharController : MonoBehaviour
         {
             float a = 1 / duration;
             ratio += Time.deltaTime * a;
-            float t = ratio;
-            t = easeOutCubic(t);
+            float t = easeOutCubic(ratio);
 
             transform.localPosition = Vector3.LerpUnclamped(startPos, endPos, t);
             transform.localScale = Vector3.LerpUnclamped(startScale, endScale, takingOff ? t : Mathf.Sin(t * Mathf.PI));
@@ -1335,10 +1329,9 @@ public class CharController : MonoBehaviour
         {
             float a = 1 / duration;
             ratio += Time.deltaTime * a;
-            float t = ratio;
 
             // A sine pulse goes from 1 up to popFactor and back to 1 over 0.2 seconds.
-            ss.localScale = Vector3.LerpUnclamped(startScale, startScale * popFactor, Mathf.Sin(t * Mathf.PI));
+            ss.localScale = Vector3.LerpUnclamped(startScale, startScale * popFactor, Mathf.Sin(ratio * Mathf.PI));
 
             yield return null;
         }
@@ -1411,8 +1404,7 @@ public class CharController : MonoBehaviour
         {
             a = 1 / duration;
             ratio += Time.deltaTime * a;
-            t = ratio;
-            t = easeOutCubic(t);
+            t = easeOutCubic(ratio);
 
             ze_cube.transform.localEulerAngles = Vector3.LerpUnclamped(startCubeRot, endCubeRot, t);
             ze_face.transform.localEulerAngles = Vector3.LerpUnclamped(startFaceRot, endFaceRot, t);
@@ -1483,8 +1475,7 @@ public class CharController : MonoBehaviour
     public static float easeOutCubic(float t)
     {
         float f = t - 1;
-        t = f;
-        return f * t * t + 1;
+        return f * f * f + 1;
     }
     /// <summary>
     /// Cubic ease-in-out: the curve is symmetric and passes through 0.5 at t = 0.5.

@@ -112,8 +112,7 @@ public class DialogManager : MonoBehaviour {
             // 40 frames.
             float d = 1f / duration;
             ratio += Time.deltaTime * d;
-            float t = ratio;
-            t = CharController.EaseOutBack(t);
+            float t = CharController.EaseOutBack(ratio);
             // Fade uses the raw ratio, and Mathf.Lerp clamps it, so alpha stays within 0..0.75.
             bgCg.alpha = Mathf.Lerp(0f, 0.75f, ratio);
             // LerpUnclamped keeps an eased value outside 0..1 instead of clamping the scale.
@@ -136,8 +135,7 @@ public class DialogManager : MonoBehaviour {
         {
             float d = 1f / duration;
             ratio += Time.deltaTime * d;
-            float t = ratio;
-            t = CharController.easeOutCubic(t);
+            float t = CharController.easeOutCubic(ratio);
             bgCg.alpha = Mathf.Lerp(0.75f, 0f, t);
             rt.localScale = Vector3.LerpUnclamped(Vector3.one, Vector3.zero, t);
             yield return null;

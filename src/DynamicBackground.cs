@@ -70,7 +70,6 @@ public class DynamicBackground : MonoBehaviour {
             float m = 1.0f / duration;
             ratio += Time.deltaTime * m;
             float t = CharController.easeOutCubic(ratio);
-            float t2 = CharController.easeInOutCubic(ratio);
             mat.SetColor("_MainColor", Color.Lerp(from, to, t));
             mat.SetVector("_DispScale", Vector4.Lerp(dss, dse, t));
             yield return null;

@@ -52,11 +52,9 @@ public class LevelCreator : MonoBehaviour {
         {
             int[] g = new int[9];
             int index = -1;
-            int v;
             foreach (int x in grid)
             {
-                v = x;
-                g[++index] = v;
+                g[++index] = x;
             }
             return g; 
         }
@@ -115,7 +113,6 @@ public class LevelCreator : MonoBehaviour {
         /// </summary>
         public string GetHash()
         {
-            string hash = string.Empty;
             int[] g = new int[9 + 9 * XF.Count + 9 * YF.Count];
             System.Array.Copy(FF.GetArray(), 0, g, 0, 9);
             Face[] array = XF.ToArray();
@@ -130,8 +127,7 @@ public class LevelCreator : MonoBehaviour {
             }
             System.Text.StringBuilder builder = new System.Text.StringBuilder();
             System.Array.ForEach<int>(g, x => builder.Append(x));
-            hash = builder.ToString();
-            return hash;
+            return builder.ToString();
         }
 
         public Planet Clone()
@@ -262,8 +258,7 @@ public class LevelCreator : MonoBehaviour {
 
     private DecisionPoint CreateDecisionPoint(Planet p)
     {
-        DecisionPoint dp = new DecisionPoint(p, pos, string.Empty);
-        return dp;
+        return new DecisionPoint(p, pos, string.Empty);
     }
 
     IEnumerator Solve()

@@ -507,8 +507,7 @@ public class LevelSelection : MonoBehaviour
             ratio += Time.deltaTime * m;
 
             // The ratio can pass 1 on the last frame, so the colour is set exactly after the loop.
-            float t = ratio;
-            t = CharController.easeOutCubic(t);
+            float t = CharController.easeOutCubic(ratio);
             categoryName.color = Color.Lerp(from, to, t);
             yield return null;
         }
@@ -618,8 +617,7 @@ public class LevelSelection : MonoBehaviour
             float m = (1.0f / duration);
             ratio += Time.deltaTime * m;
 
-            float t = ratio;
-            t = CharController.EaseOutBack(t);
+            float t = CharController.EaseOutBack(ratio);
 
             // Stops per-cube work once every cube is past its start time plus L, while ratio still
             // runs to 1.
@@ -680,8 +678,7 @@ public class LevelSelection : MonoBehaviour
             float m = (1.0f / duration);
             ratio += Time.deltaTime * m;
 
-            float t = ratio;
-            t = CharController.easeOutCubic(t);
+            float t = CharController.easeOutCubic(ratio);
             for (int i = 0; i < this.levelCubes.Count; i++)
             {
                 GameObject go = this.levelCubes[i];
@@ -757,8 +754,7 @@ public class LevelSelection : MonoBehaviour
             float m = (1.0f / duration);
             ratio += Time.deltaTime * m;
 
-            float t = ratio;
-            t = CharController.EaseOutBack(t);
+            float t = CharController.EaseOutBack(ratio);
 
             for (int i = 0; i < levelCubes.Count; i++)
             {

@@ -42,12 +42,11 @@ public class ResourcePool : MonoBehaviour {
 
     public GameObject Instantiate(string resourceName, Transform parent) {
         if (pool.ContainsKey(resourceName)) {
-            return Instantiate(pool[resourceName], parent) as GameObject;
+            return Instantiate(pool[resourceName], parent);
         }
 
         // Loads on first request.
         Add(resourceName);
-        var go = Instantiate(pool[resourceName], parent) as GameObject;
-        return go;
+        return Instantiate(pool[resourceName], parent);
     }
 }
