@@ -44,7 +44,7 @@ public class CharController : MonoBehaviour
         /// </summary>
         public Vector3 GetDisplayPosition(float y = 0f)
         {
-            return new Vector3((float) (j - 1), y, (float) (-i + 1));
+            return new Vector3(j - 1, y, -i + 1);
         }
     }
 

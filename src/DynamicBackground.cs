@@ -87,9 +87,7 @@ public class DynamicBackground : MonoBehaviour {
         float h = 20f;
         int c = 15;
         int c2 = c - 1;
-        float fc = (float)c;
-        float fc2 = (float)c2;
-        float d = (w / fc) / 2;
+        float d = (w / c) / 2;
         int numOfVertices = Mathf.FloorToInt(h / (d * 2)) * (c + c2);
         if (h % (d * 2) > 0) {
             numOfVertices += c;

@@ -197,7 +197,7 @@ public class Level {
             while (i < preloadedBlocks.Count) {
                 preloadedBlocks[i].Load();
                 ++i;
-                loadProgress = (float)i / (float)preloadedBlocks.Count;
+                loadProgress = (float)i / preloadedBlocks.Count;
                 yield return null;
             }
         } else {

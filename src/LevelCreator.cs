@@ -280,8 +280,8 @@ public class LevelCreator : MonoBehaviour {
             (
             shortestPath.Length>=stepsmin &&
             shortestPath[0]!='*' && 
-            percDown <= (float)CharCount(shortestPath,'2') / (float)shortestPath.Length * 100 &&
-            percLeft <= (float)CharCount(shortestPath, '3') / (float)shortestPath.Length * 100
+            percDown <= (float)CharCount(shortestPath,'2') / shortestPath.Length * 100 &&
+            percLeft <= (float)CharCount(shortestPath, '3') / shortestPath.Length * 100
             )
         {
             Debug.Log("[" + tries + "][" + dict.Count + "] Shortest path (" + shortestPath.Length + ") found: START > " + shortestPath.Replace("0", "UP > ").Replace("1", "RIGHT > ").Replace("2", "DOWN > ").Replace("3", "LEFT > ") + "FINISH");
@@ -706,7 +706,7 @@ public class LevelCreator : MonoBehaviour {
         {
             // Bar height is the share of tries with this result length, scaled so that 100% is 600
             // pixels.
-            float h = Mathf.Ceil((float)lengths[i] / (float)tries * height);
+            float h = Mathf.Ceil((float)lengths[i] / tries * height);
             Rect tempPos = new Rect(80 + (i-1) * baseWidth, bottomEdge - h, baseWidth, h);
             if (i < stepsmin)
             {
@@ -721,7 +721,7 @@ public class LevelCreator : MonoBehaviour {
                 // Red bars are results past stepsmax, which is the unsolved count; they are
                 // labelled with their percentage.
                 GUIDrawRect(tempPos, Color.red);
-                GUI.Box(new Rect(80 + (i-1) * baseWidth - 10, bottomEdge - h - 22, 20, 20), Mathf.Round((float)lengths[i] / (float)tries*100).ToString());
+                GUI.Box(new Rect(80 + (i-1) * baseWidth - 10, bottomEdge - h - 22, 20, 20), Mathf.Round((float)lengths[i] / tries*100).ToString());
             }
         }
 

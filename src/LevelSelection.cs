@@ -388,7 +388,7 @@ public class LevelSelection : MonoBehaviour
         // Cached for TransitionFromLevelToMenu, which maps a cube index back to its grid row and
         // column.
         currentCols = cols;
-        int rows = Mathf.CeilToInt(((float)levelCubes.Count / (float)cols));
+        int rows = Mathf.CeilToInt((float)levelCubes.Count / cols);
 
         // The smaller fit wins so the whole grid stays inside the area below the header on both
         // axes.
@@ -406,8 +406,8 @@ public class LevelSelection : MonoBehaviour
         float totalWidth = cubeSize * cols;
 
 
-        float verticalOffset = ((float)offsetResolution.y - totalHeight) / 2;
-        float horizontalOffset = ((float)offsetResolution.x - totalWidth) / 2;
+        float verticalOffset = (offsetResolution.y - totalHeight) / 2;
+        float horizontalOffset = (offsetResolution.x - totalWidth) / 2;
 
         for (int r = 0; r < rows; r++)
         {
