@@ -151,7 +151,7 @@ public class Level {
         preloadedBlocks.Clear();
         loadedXF.Clear();
         loadedYF.Clear();
-        CharController.Face fface = new CharController.Face(3);
+        CharController.Face fface = new CharController.Face(CharController.size);
         GameObject go;
         for (int i = 0; i < ff.blocks.Count; i++) {
             go = ff.blocks[i].PreLoad();
@@ -164,7 +164,7 @@ public class Level {
 
 
         foreach (Face face in xf) {
-            CharController.Face cf = new CharController.Face(3);
+            CharController.Face cf = new CharController.Face(CharController.size);
             for (int i = 0; i < face.blocks.Count; i++) {
                 go = face.blocks[i].PreLoad();
                 cf.UpdateTile(i, go, "XF " + (loadedXF.Count + 1));
@@ -176,7 +176,7 @@ public class Level {
         }
 
         foreach (Face face in yf) {
-            CharController.Face cf = new CharController.Face(3);
+            CharController.Face cf = new CharController.Face(CharController.size);
             for (int i = 0; i < face.blocks.Count; i++) {
                 go = face.blocks[i].PreLoad();
                 cf.UpdateTile(i, go, "YF " + (loadedYF.Count + 1));

@@ -211,7 +211,7 @@ public class LogoAnimation : MonoBehaviour {
         ep_k = _k0.localPosition - _i0.localPosition + offset;
 
         Vector3 sp_n = _n.localPosition;
-        Vector3 ep_n = _n0.localPosition - _i0.localPosition + new Vector3(0.25f, 0, 0);
+        Vector3 ep_n = _n0.localPosition - _i0.localPosition + offset;
 
         _i.localPosition = Vector3.zero;
         _i.localRotation = rot_from_left;
