@@ -394,10 +394,10 @@ public class LevelSelection : MonoBehaviour
         // axes.
         float cubeSize = Mathf.Min(offsetResolution.x / cols, offsetResolution.y / rows);
 
-        float orthographicSize = 50;
+        float cameraDistance = 50;
         // Frustum height at distance 50 for the camera's field of view; divided by screen height
         // below, it converts pixels to world units.
-        float frustumHeight = 2.0f * Mathf.Tan(0.5f * cam.fieldOfView * Mathf.Deg2Rad) * orthographicSize;
+        float frustumHeight = 2.0f * Mathf.Tan(0.5f * cam.fieldOfView * Mathf.Deg2Rad) * cameraDistance;
         float worldHeight = frustumHeight / resolution.y;
         // Cubes fill 65% of their cell and stay flat (10% depth).
         Vector3 localScale = new Vector3(cubeSize * worldHeight * 0.65f, cubeSize * worldHeight * 0.65f, cubeSize * worldHeight * 0.1f);
@@ -418,18 +418,18 @@ public class LevelSelection : MonoBehaviour
 
                 // The last row may be short, so its cubes spread across the full grid width
                 // instead of leaving a gap.
-                float _width = totalWidth / Mathf.Min(levelCubes.Count - (r * cols), cols);
-                float _height = totalHeight / rows;
+                float cellWidth = totalWidth / Mathf.Min(levelCubes.Count - (r * cols), cols);
+                float cellHeight = totalHeight / rows;
 
-                float scaleWidth = (_width * (col + 1)) - _width + _width / 2;
-                float scaleHeight = (_height * (r + 1)) - _height + _height / 2;
+                float gridX = (cellWidth * (col + 1)) - cellWidth + cellWidth / 2;
+                float gridY = (cellHeight * (r + 1)) - cellHeight + cellHeight / 2;
 
-                float width = horizontalOffset + scaleWidth;
+                float screenX = horizontalOffset + gridX;
                 // Screen Y grows upward, so rows are placed downward from the top of the area
                 // below the header.
-                float height = offsetResolution.y - verticalOffset - scaleHeight;
+                float screenY = offsetResolution.y - verticalOffset - gridY;
 
-                Vector3 localPosition = cam.ScreenToWorldPoint(new Vector3(width, height, 50));
+                Vector3 localPosition = cam.ScreenToWorldPoint(new Vector3(screenX, screenY, cameraDistance));
                 go.transform.localPosition = localPosition;
                 go.transform.localScale = localScale;
 
