@@ -201,7 +201,7 @@ public class LevelCreator : MonoBehaviour {
 
     Position pos = new Position(1, 1);
 
-    Dictionary<string, VisitedFace> dict = new Dictionary<string, VisitedFace>();
+    Dictionary<string, VisitedFace> visitedFaces = new Dictionary<string, VisitedFace>();
 
     string shortestPath;
     Coroutine solve;
@@ -217,7 +217,7 @@ public class LevelCreator : MonoBehaviour {
     private void RepeatWithSameSettings()
     {
         if (solve != null) StopCoroutine(solve);
-        dict.Clear();
+        visitedFaces.Clear();
         int xf = Random.Range(xfmin, xfmax + 1);
         int yf = Random.Range(yfmin, yfmax + 1);
         CreatePlanet(xf, yf);
@@ -232,7 +232,7 @@ public class LevelCreator : MonoBehaviour {
     public void Begin()
     {
         tries = 0;
-        fc = 0;
+        fileCount = 0;
         int.TryParse(ui_xfmin.text, out xfmin);
         int.TryParse(ui_xfmax.text, out xfmax);
         int.TryParse(ui_yfmin.text, out yfmin);
@@ -284,7 +284,7 @@ public class LevelCreator : MonoBehaviour {
             percLeft <= (float)CharCount(shortestPath, '3') / shortestPath.Length * 100
             )
         {
-            Debug.Log("[" + tries + "][" + dict.Count + "] Shortest path (" + shortestPath.Length + ") found: START > " + shortestPath.Replace("0", "UP > ").Replace("1", "RIGHT > ").Replace("2", "DOWN > ").Replace("3", "LEFT > ") + "FINISH");
+            Debug.Log("[" + tries + "][" + visitedFaces.Count + "] Shortest path (" + shortestPath.Length + ") found: START > " + shortestPath.Replace("0", "UP > ").Replace("1", "RIGHT > ").Replace("2", "DOWN > ").Replace("3", "LEFT > ") + "FINISH");
             Print();
             // Both branches start a new puzzle, so the coroutine keeps generating until Terminate
             // is called.
@@ -326,15 +326,15 @@ public class LevelCreator : MonoBehaviour {
 
         //Create hash
         string hash = dp.planet.GetHash();
-        if (!dict.ContainsKey(hash))
+        if (!visitedFaces.ContainsKey(hash))
         {
-            dict.Add(hash, new VisitedFace());
+            visitedFaces.Add(hash, new VisitedFace());
         }
         // Goes on only if this cell in this planet state is reached in fewer moves than before;
         // reaching it with the same or more moves has already been explored.
-        if (dict[hash].visited[dp.pos.i, dp.pos.j] > dp.moves.Length)
+        if (visitedFaces[hash].visited[dp.pos.i, dp.pos.j] > dp.moves.Length)
         {
-            dict[hash].visited[dp.pos.i, dp.pos.j] = dp.moves.Length;
+            visitedFaces[hash].visited[dp.pos.i, dp.pos.j] = dp.moves.Length;
 
             //Attempt to move up
             if (dp.pos.i == 0)
@@ -509,57 +509,57 @@ public class LevelCreator : MonoBehaviour {
     /// </summary>
     int[,] GetRandomFaceLayout()
     {
-        int[] tempFFlayout = { 1, 1, 1, 1, 1, 1, 1, 1, 1 };
+        int[] layout = { 1, 1, 1, 1, 1, 1, 1, 1, 1 };
         List<int> index = new List<int>(new int[] { 0, 1, 2, 3, 4, 5, 6, 7, 8 });
-        int[] randomNum;
+        int[] blockedCounts;
         int rn = Random.Range(0, 100);
         if (rn < 50)
         {
-            randomNum = new int[] { 3, 4 };
+            blockedCounts = new int[] { 3, 4 };
         }
         else if (rn < 85)
         {
-            randomNum = new int[] { 2, 5 };
+            blockedCounts = new int[] { 2, 5 };
         }
         else if (rn < 96)
         {
-            randomNum = new int[] { 1, 6 };
+            blockedCounts = new int[] { 1, 6 };
         }
         else if (rn < 99)
         {
-            randomNum = new int[] { 7 };
+            blockedCounts = new int[] { 7 };
         }
         else
         {
-            randomNum = new int[] { 0, 8 };
+            blockedCounts = new int[] { 0, 8 };
         }
 
-        int c = randomNum[Random.Range(0, randomNum.Length)];
+        int c = blockedCounts[Random.Range(0, blockedCounts.Length)];
         int rvi;
         for (int i=0;i<c;i++)
         {
             // Picks without repeats, so exactly c distinct cells become 0.
             rvi = Random.Range(0, index.Count);
-            tempFFlayout[index[rvi]] = 0;
+            layout[index[rvi]] = 0;
             index.RemoveAt(rvi);
         }
 
-        return new int[,] {{tempFFlayout[0],tempFFlayout[1],tempFFlayout[2]},
-                            {tempFFlayout[3],tempFFlayout[4],tempFFlayout[5]},
-                            {tempFFlayout[6],tempFFlayout[7],tempFFlayout[8]} }; ;
+        return new int[,] {{layout[0],layout[1],layout[2]},
+                            {layout[3],layout[4],layout[5]},
+                            {layout[6],layout[7],layout[8]} };
     }
 
     
 
 
-    int fc;
+    int fileCount;
     int lengthLimit;
     int[] lengths;
     string uniqueId;
 
     public void Print()
     {
-        fc ++;
+        fileCount ++;
 
         // Indexed by cell value: 0 is written as rocks, 1 as an empty field, 2 as the ship.
         string[] legend = new string[] {
@@ -568,7 +568,7 @@ public class LevelCreator : MonoBehaviour {
             "ship1"
         };
 
-        string output = "L-" + fc.ToString() + "\n";
+        string output = "L-" + fileCount.ToString() + "\n";
 
         // The start position comes first as row,column.
         output += pos.i + "," + pos.j + "\n";
@@ -601,11 +601,11 @@ public class LevelCreator : MonoBehaviour {
 
         output += "SOLUTION " + shortestPath.Length + "\n";
         output += "Start > " + shortestPath.Replace("0", "UP > ").Replace("1", "RIGHT > ").Replace("2", "DOWN > ").Replace("3", "LEFT > ") + "FINISH";
-        // A random suffix keeps files from separate runs from taking the same name when fc starts
-        // over at 1.
+        // A random suffix keeps files from separate runs from taking the same name when fileCount
+        // starts over at 1.
         uniqueId = "_" + Random.Range(100000000, 999999999).ToString();
         // folder is joined to the name as given, so it needs its own trailing separator.
-        File.WriteAllLines(folder + pretext + "_" + fc.ToString() + uniqueId + ".txt",output.Split('\n'));
+        File.WriteAllLines(folder + pretext + "_" + fileCount.ToString() + uniqueId + ".txt",output.Split('\n'));
     }
 
     //Editor
@@ -633,12 +633,12 @@ public class LevelCreator : MonoBehaviour {
         GUI.Box(position, GUIContent.none, _staticRectStyle);
     }
 
-    float bs = 60;
+    float faceSize = 60;
     float margin = 10;
 
     void DrawFace(Face f, Rect pos)
     {
-        // Each cell takes 80% of its slot, e.g. bs 60 gives slot 20, cell 16, gap 4.
+        // Each cell takes 80% of its slot, e.g. faceSize 60 gives slot 20, cell 16, gap 4.
         float width = pos.width/3f; float cell = width / 1.25f; float gap = width - cell;
         GUIDrawRect(new Rect(pos.x - gap / 2f, pos.y - gap / 2f, pos.width + gap, pos.height + gap), Color.black);
         for (int i = 0; i < f.grid.GetLength(0); i++)
@@ -679,20 +679,20 @@ public class LevelCreator : MonoBehaviour {
             return;
         }
         Vector2 res = new Vector2(Screen.width, Screen.height);
-        DrawFace(planet.FF, new Rect(margin, res.y - margin - bs, bs, bs));
+        DrawFace(planet.FF, new Rect(margin, res.y - margin - faceSize, faceSize, faceSize));
 
         Face[] arr = planet.XF.ToArray();
         for (int i = 0; i < arr.Length; i++)
         {
             Face f = arr[i];
-            DrawFace(f, new Rect(margin * 2 + bs + i * (margin + bs), res.y - margin - bs, bs, bs));
+            DrawFace(f, new Rect(margin * 2 + faceSize + i * (margin + faceSize), res.y - margin - faceSize, faceSize, faceSize));
         }
 
         arr = planet.YF.ToArray();
         for (int i = 0; i < arr.Length; i++)
         {
             Face f = arr[i];
-            DrawFace(f, new Rect(margin, res.y - (margin * 2 + bs + i * (margin + bs)) - bs, bs, bs));
+            DrawFace(f, new Rect(margin, res.y - (margin * 2 + faceSize + i * (margin + faceSize)) - faceSize, faceSize, faceSize));
         }
 
         //Draw chart
@@ -726,6 +726,6 @@ public class LevelCreator : MonoBehaviour {
         }
 
         GUI.Box(new Rect(10, 10, 100, 20), "Tries: " + tries);
-        GUI.Box(new Rect(10, 32, 100, 20), "Saved: " + fc);
+        GUI.Box(new Rect(10, 32, 100, 20), "Saved: " + fileCount);
     }
 }
