@@ -636,10 +636,10 @@ public class CharController : MonoBehaviour
         {
             // Stepping off the top edge enters row 2 of the top face in the same column, leaving
             // by side 0.
-            Face yXF = YF.Peek();
+            Face yYF = YF.Peek();
             BlockMeta yExitMeta = FF.tiles[cpos.i, cpos.j].GetComponent<BlockMeta>();
-            GameObject yTargetObject = yXF.tiles[2, newPos.j];
-            if (yXF.CanMoveOn(yExitMeta, yTargetObject, 0))
+            GameObject yTargetObject = yYF.tiles[2, newPos.j];
+            if (yYF.CanMoveOn(yExitMeta, yTargetObject, 0))
             {
                 stepCount++;
                 
@@ -959,8 +959,8 @@ public class CharController : MonoBehaviour
         // Block animation vars
         float l = 0.4f; // block anim length
         // Simplifies to l / (n - 1): the gap between one block starting and the next. With l = 0.4
-        // and 27 blocks, x is about 0.0154. A single block would divide by zero.
-        float x = (1 - (1 - l)) / (initialBlocks.Count - 1);
+        // and 27 blocks, offset is about 0.0154. A single block would divide by zero.
+        float offset = (1 - (1 - l)) / (initialBlocks.Count - 1);
         bool[] finalizedBlocks = new bool[initialBlocks.Count];
         int finalizedBlockCount = 0;
 
@@ -1009,12 +1009,12 @@ public class CharController : MonoBehaviour
             float t = easeOutCubic(ratio);
 
             // Blocks anim
-            if (ratio < initialBlocks.Count * x + 2 * l)
+            if (ratio < initialBlocks.Count * offset + 2 * l)
             {
                 for (int i = 0; i < initialBlocks.Count; i++)
                 {
-                    float start = x * i;
-                    float end = x * i + l;
+                    float start = offset * i;
+                    float end = offset * i + l;
                     if (ratio > start && ratio <= end)
                     {
                         t2 = (ratio - start) / (end - start);

@@ -123,8 +123,8 @@ public class Level {
                 l.AddRange(lines[++i].Split(';'));
                 l.AddRange(lines[++i].Split(';'));
                 l.AddRange(lines[++i].Split(';'));
-                for (int iii = 0; iii < l.Count; iii++) {
-                    ff.blocks.Add(new Block(l[iii]));
+                for (int k = 0; k < l.Count; k++) {
+                    ff.blocks.Add(new Block(l[k]));
                 }
             }
             if (line == "XF"
@@ -134,8 +134,8 @@ public class Level {
                 l.AddRange(lines[++i].Split(';'));
                 l.AddRange(lines[++i].Split(';'));
                 l.AddRange(lines[++i].Split(';'));
-                for (int iii = 0; iii < l.Count; iii++) {
-                    f.blocks.Add(new Block(l[iii]));
+                for (int k = 0; k < l.Count; k++) {
+                    f.blocks.Add(new Block(l[k]));
                 }
                 if (line == "XF") {
                     xf.Add(f);
