@@ -110,12 +110,12 @@ public class CharController : MonoBehaviour
             GameObject[,] newTiles = new GameObject[size, size];
             for (int i = 0; i < tiles.GetLength(0); i++)
             {
-                int lastColumn = tiles.GetLength(0) - i - 1;
+                int oldColumn = tiles.GetLength(0) - i - 1;
                 for (int j = 0; j < tiles.GetLength(1); j++)
                 {
                     // Row i of the new grid is read from column (size - 1 - i) of the old one.
                     // With size 3, new[0,0] = old[0,2] and new[2,0] = old[0,0].
-                    newTiles[i, j] = tiles[j, lastColumn];
+                    newTiles[i, j] = tiles[j, oldColumn];
                     BlockMeta blockMeta = newTiles[i, j].GetComponent<BlockMeta>();
                     if (blockMeta)
                     {
@@ -139,10 +139,10 @@ public class CharController : MonoBehaviour
             {
                 for (int j = 0; j < tiles.GetLength(1); j++)
                 {
-                    int lastRow = tiles.GetLength(1) - j - 1;
+                    int oldRow = tiles.GetLength(1) - j - 1;
                     // Column i of the old grid, read bottom to top, becomes row i of the new grid.
                     // With size 3, new[0,0] = old[2,0] and new[0,2] = old[0,0].
-                    newTiles[i, j] = tiles[lastRow, i];
+                    newTiles[i, j] = tiles[oldRow, i];
                     BlockMeta blockMeta = newTiles[i, j].GetComponent<BlockMeta>();
                     if (blockMeta)
                     {
